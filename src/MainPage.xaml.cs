@@ -1,6 +1,5 @@
 using Core.LibV2;
 using DataFind.Lib.DataFindServer;
-using DataFind.Lib.DataFindServer.Chats;
 using DataFind.Lib.DataFindServer.Users;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
@@ -16,6 +15,29 @@ namespace BaseAppFrameWorkV2
 {
     public partial class MainPage : ContentPage
     {
+        readonly LoadDotNet loadDotNet = new LoadDotNet();
+        readonly HotUpdate HotUpdate = new HotUpdate();
+
+        public MainPage()
+        {
+            InitializeComponent();
+            Task.Run(loadDotNet.Run);
+        }
+
+        void init_hot_update() => Task.Run(HotUpdate.Run);
+
+        void LoadFireWall() => webView.Source = new Uri(Path.Combine(loadDotNet.Setting.FileFolder, "index.html"));
+
+        void LoadSetting() => layoutLoading.IsVisible = true;
+
+        Task OnUpdateStart() => DisplayAlert("Tips", $"请安装新版本: {GConfig.AppBaseSetting.AppDownUrl}", "OK");
+
+        Task OnFail(string message) => Device.InvokeOnMainThreadAsync(() => { layoutUpdate.IsVisible = false; layoutLoading.IsVisible = true; labProgress.Text = message; });
+
+        Task OnInitFail() => OnFail("加载失败");
+
+        Task OnComplete() => Device.InvokeOnMainThreadAsync(() => { layoutUpdateTitle.IsVisible = layoutUpdate.IsVisible = layoutLoading.IsVisible = false; LoadFireWall(); });
+
         public async Task InitMainPage()
         {
             try
