@@ -148,8 +148,6 @@ namespace BaseAppFrameWorkV2
             {
                 await Device.InvokeOnMainThreadAsync(async () =>
                 {
-                    obj.ToString();
-                    JsonConvert.SerializeObject(obj);
                     // Single quotes in the JSON are replaced with a typographic quote before it is
                     // embedded in the script call.
                     var content = $"window.chatgpt_plug.event.OnChatHandleEvent({JsonConvert.SerializeObject(obj).Replace(@"'", "‘")})";
